@@ -1,0 +1,10 @@
+using System.Windows.Forms;
+using Act.UI;
+
+namespace PrimaryContactTool.ActPlugin
+{
+    public class UpdateCompanyForm : Form
+    {
+        public ActApplication _actApp;
+    }
+}
