@@ -55,10 +55,10 @@ namespace PrimaryContactTool.ActPlugin
             try
             {
                 var mgr = Norreren.Util.LinkedContactUpdater.QLicenseManager.GetInstance;
+                // The manager is a shared instance, so the handler is removed before it is added:
+                // repeated logons keep one subscription.
+                mgr.LicenseDeleted -= new Norreren.Util.LinkedContactUpdater.QLicenseManager.LicenseDeletedEventHandler(mgr_LicenseDeleted);
                 mgr.LicenseDeleted += new Norreren.Util.LinkedContactUpdater.QLicenseManager.LicenseDeletedEventHandler(mgr_LicenseDeleted);
-
-                // The manager is a shared instance, so a handler is added on every logon. After
-                // repeated logons, one deletion runs the removal several times.
                 mgr.Initialize(null);
 
                 if (mgr.IsLicenseActivated())
@@ -234,7 +234,7 @@ namespace PrimaryContactTool.ActPlugin
             ConfigItem configItem;
             // A missing or unreadable config loads as null and falls back to the defaults for the
             // caption.
-            configItem = (ConfigItem)new ConfigManager(_actApp.ActFramework.SupplementalFileManager.Workgroup.GetTypePath(Act.Framework.SupplementalFiles.SupplementalType.Config, true)).LoadConfig();
+            configItem = (ConfigItem)new ConfigManager(_actApp.ActFramework.SupplementalFileManager.Workgroup.GetTypePath(Act.Framework.SupplementalFiles.SupplementalType.Plugin, true)).LoadConfig();
             if (configItem == null)
                 configItem = new ConfigItem();
 
@@ -348,11 +348,6 @@ namespace PrimaryContactTool.ActPlugin
             //Grab the company associated w/ the contact
             CompanyList companyList = _actApp.ActFramework.Companies.GetCompaniesByID(new Act.Shared.Collections.SortCriteria[0], new System.Guid[] { contact.CompanyID });
 
-            // The primary flag is written before the company is resolved. If the contact has no
-            // company, the exception below leaves this contact flagged with nothing else changed.
-            _PrimaryFD.SetValue(contact, true);
-            contact.Update();
-
             if (companyList != null && companyList.Count > 0)
             {
                 currCompany = companyList[0];
@@ -371,8 +366,13 @@ namespace PrimaryContactTool.ActPlugin
                 contact.Update();
             }
 
+            // The flag is written once the company is resolved, so a contact without one stays
+            // unflagged.
+            _PrimaryFD.SetValue(contact, true);
+            contact.Update();
+
             ConfigItem configItem;
-            configItem = (ConfigItem)new ConfigManager(_actApp.ActFramework.SupplementalFileManager.Workgroup.GetTypePath(Act.Framework.SupplementalFiles.SupplementalType.Config, true)).LoadConfig();
+            configItem = (ConfigItem)new ConfigManager(_actApp.ActFramework.SupplementalFileManager.Workgroup.GetTypePath(Act.Framework.SupplementalFiles.SupplementalType.Plugin, true)).LoadConfig();
             if (configItem == null)
                 configItem = new ConfigItem();
 
