@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -114,7 +115,8 @@ namespace PrimaryContactTool.Tests
             using (Host host = new Host())
             {
                 host.AddField(RecordType.Contact, Common.PrimaryField, FieldDataType.YesNo);
-                host.Call("EnsurePrimaryField");
+                host.LogOnLicensed(host.User(host.App.ActFramework.Roles.Role_Administrator));
+                Assert.Throws<LicenseException>(() => host.App.RunCommand(UiLabels.SettingsCommandName));
                 CustomEntityDescriptor visits = host.App.ActFramework.CustomEntities.CreateSubEntity("Visits");
                 CustomEntityDescriptor orders = host.App.ActFramework.CustomEntities.CreateSubEntity("Orders");
                 ConfigItem saved = new ConfigItem();
