@@ -462,7 +462,7 @@ namespace Act.Framework.Lookups
 
 namespace Act.Framework.SupplementalFiles
 {
-    public enum SupplementalType { Config, Plugin }
+    public enum SupplementalType { Plugin }
 
     public class SupplementalFileManager
     {
