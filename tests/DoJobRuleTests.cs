@@ -18,7 +18,6 @@ namespace PrimaryContactTool.Tests
         private static Host NewHost()
         {
             Host host = new Host();
-            host.AddField(RecordType.Contact, Common.PrimaryField, FieldDataType.YesNo);
             host.Call("EnsurePrimaryField");
             return host;
         }

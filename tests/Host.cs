@@ -20,7 +20,8 @@ using Xunit;
 namespace PrimaryContactTool.Tests
 {
     /// <summary>
-    /// The plug-in loaded into the host's stand-in, with a workgroup folder of its own.
+    /// The plug-in loaded into the host's stand-in, with a workgroup folder of its own and, unless
+    /// told otherwise, the Primary field.
     /// </summary>
     internal sealed class Host : IDisposable
     {
@@ -28,10 +29,12 @@ namespace PrimaryContactTool.Tests
         public readonly ActApplication App;
         public readonly PCTMainClass Plugin;
 
-        public Host()
+        public Host(bool primaryField = true)
         {
             App = new ActApplication(Folder);
             Plugin = (PCTMainClass)App.LoadPlugin(typeof(PCTMainClass).Assembly);
+            if (primaryField)
+                AddField(RecordType.Contact, Common.PrimaryField, FieldDataType.YesNo);
         }
 
         public User User(Act.Framework.Roles.Role role)

@@ -43,7 +43,6 @@ namespace PrimaryContactTool.Tests
         {
             using (Host host = new Host())
             {
-                host.AddField(RecordType.Contact, Common.PrimaryField, FieldDataType.YesNo);
                 User admin = host.User(host.App.ActFramework.Roles.Role_Administrator);
 
                 host.App.LogOn(admin);
@@ -62,7 +61,6 @@ namespace PrimaryContactTool.Tests
         {
             using (Host host = new Host())
             {
-                host.AddField(RecordType.Contact, Common.PrimaryField, FieldDataType.YesNo);
                 User admin = host.User(host.App.ActFramework.Roles.Role_Administrator);
                 host.LogOnLicensed(admin);
                 host.App.LogOff();
@@ -89,7 +87,7 @@ namespace PrimaryContactTool.Tests
         [Fact]
         public void MissingPrimaryFieldIsCreatedForAnAgreeingAdministratorAndOnlyWarnsAManager()
         {
-            using (Host host = new Host())
+            using (Host host = new Host(false))
             using (Boxes boxes = new Boxes("Yes"))
             {
                 host.LogOnLicensed(host.User(host.App.ActFramework.Roles.Role_Administrator));
@@ -99,7 +97,7 @@ namespace PrimaryContactTool.Tests
                 Assert.False(host.App.ActFramework.Database.IsLocked);
                 Assert.Equal(new[] { UiLabels.CreatePrimaryFieldQuestion, UiLabels.AddedFieldToDB }, boxes.Texts);
             }
-            using (Host host = new Host())
+            using (Host host = new Host(false))
             using (Boxes boxes = new Boxes())
             {
                 host.LogOnLicensed(host.User(host.App.ActFramework.Roles.Role_Manager));
@@ -114,7 +112,6 @@ namespace PrimaryContactTool.Tests
         {
             using (Host host = new Host())
             {
-                host.AddField(RecordType.Contact, Common.PrimaryField, FieldDataType.YesNo);
                 host.LogOnLicensed(host.User(host.App.ActFramework.Roles.Role_Administrator));
                 Assert.Throws<LicenseException>(() => host.App.RunCommand(UiLabels.SettingsCommandName));
                 CustomEntityDescriptor visits = host.App.ActFramework.CustomEntities.CreateSubEntity("Visits");
@@ -170,7 +167,6 @@ namespace PrimaryContactTool.Tests
         {
             using (Host host = new Host())
             {
-                host.AddField(RecordType.Contact, Common.PrimaryField, FieldDataType.YesNo);
                 host.LogOnLicensed(host.User(host.App.ActFramework.Roles.Role_Administrator));
                 Company acme = host.Company("Acme");
                 Contact flagged = host.Contact("Pia", acme);
@@ -189,7 +185,6 @@ namespace PrimaryContactTool.Tests
         {
             using (Host host = new Host())
             {
-                host.AddField(RecordType.Contact, Common.PrimaryField, FieldDataType.YesNo);
                 host.LogOnLicensed(host.User(host.App.ActFramework.Roles.Role_Administrator));
                 Company acme = host.Company("Acme");
                 Contact first = host.Contact("Pia", acme);
@@ -217,7 +212,6 @@ namespace PrimaryContactTool.Tests
         {
             using (Host host = new Host())
             {
-                host.AddField(RecordType.Contact, Common.PrimaryField, FieldDataType.YesNo);
                 Settings(host).SaveConfig(new ConfigItem { ToolbarCaption = "Make primary" });
                 host.LogOnLicensed(host.User(host.App.ActFramework.Roles.Role_Manager));
                 ControlCollection toolbar = host.App.Explorer.CommandBarCollection[UiLabels.ToolbarName].ControlCollection;
