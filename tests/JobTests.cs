@@ -230,6 +230,13 @@ namespace PrimaryContactTool.Tests
                     Assert.Equal(UiLabels.PrimarySetMessage + "Pia" + UiLabels.PrimarySetCompany + "Acme" + UiLabels.PrimarySetEnd, boxes.Texts.Last());
                 }
                 Assert.Equal(true, host.Value(contact, Common.PrimaryField));
+
+                // A later logon hooks the view again; with the button there the hook lets go.
+                host.App.LogOff();
+                host.LogOnLicensed(host.User(host.App.ActFramework.Roles.Role_Manager));
+                host.App.LoadView(ActApplication.ContactDetailView);
+                Assert.Single(toolbar);
+                Assert.Null(typeof(ActApplication).GetField("ViewLoaded", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.App));
             }
         }
     }

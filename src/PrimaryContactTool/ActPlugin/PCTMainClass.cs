@@ -229,7 +229,11 @@ namespace PrimaryContactTool.ActPlugin
             if (!_actApp.CurrentViewName.ToUpper().Equals(UiLabels.ContactDetailView))
                 return;
             if (_toolbarButtonClicked)
+            {
+                // A later logon hooks this handler again; the button is there, so let go of it.
+                _actApp.ViewLoaded -= new ViewEventHandler(OnViewLoaded);
                 return;
+            }
 
             ConfigItem configItem;
             // A missing or unreadable config loads as null and falls back to the defaults for the
