@@ -5,7 +5,7 @@ using Act.Framework.Contacts;
 using Act.Framework.CustomEntities;
 using Act.Framework.Database;
 using Act.Framework.Users;
-using b;
+using PrimaryContactTool.ActPlugin;
 using Xunit;
 
 namespace PrimaryContactTool.Tests

@@ -11,7 +11,6 @@ using Act.Framework.Entities;
 using Act.Framework.MutableEntities;
 using Act.Framework.Users;
 using Act.UI;
-using b;
 using PrimaryContactTool.ActPlugin;
 using Xunit;
 

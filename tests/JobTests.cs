@@ -15,9 +15,9 @@ using Act.Framework.SupplementalFiles;
 using Act.Framework.Users;
 using Act.UI;
 using Act.UI.Core;
-using b;
 using Norreren.Util.LinkedContactUpdater;
 using Norreren.Util.LinkedContactUpdater.Config;
+using PrimaryContactTool.ActPlugin;
 using Xunit;
 
 namespace PrimaryContactTool.Tests

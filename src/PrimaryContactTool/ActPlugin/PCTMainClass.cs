@@ -20,7 +20,6 @@ using Norreren.Util.LinkedContactUpdater.Config;
 using Act.Framework.Roles;
 using Act.Framework.Database;
 using Norreren.Util.LinkedContactUpdater;
-using b;
 
 namespace PrimaryContactTool.ActPlugin
 {

@@ -1,6 +1,6 @@
 using System.Drawing;
 
-namespace b
+namespace PrimaryContactTool.ActPlugin
 {
     /// <summary>
     /// The plug-in's command names, captions and messages. Command names are addresses under the

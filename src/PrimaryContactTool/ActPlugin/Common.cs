@@ -1,4 +1,4 @@
-namespace b
+namespace PrimaryContactTool.ActPlugin
 {
     public static class Common
     {
