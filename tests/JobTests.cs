@@ -103,7 +103,7 @@ namespace PrimaryContactTool.Tests
                 host.LogOnLicensed(host.User(host.App.ActFramework.Roles.Role_Manager));
                 host.App.RunCommand(UiLabels.FindPrimaryCommandName);
                 Assert.Empty(host.App.ActFramework.Contacts.GetContactFieldDescriptors());
-                Assert.Equal(new[] { UiLabels.PrimaryFieldMissingWarning, UiLabels.RemoveCustomFieldDNE }, boxes.Texts);
+                Assert.Equal(new[] { UiLabels.PrimaryFieldMissingWarning, UiLabels.PrimaryFieldMissing }, boxes.Texts);
             }
         }
 

@@ -29,7 +29,7 @@ namespace PrimaryContactTool.ActPlugin
 
         ActApplication _actApp;
         ContactFieldDescriptor _PrimaryFD;
-        bool _toolbarButtonClicked = false;
+        bool _toolbarButtonAdded = false;
 
         #endregion
 
@@ -227,7 +227,7 @@ namespace PrimaryContactTool.ActPlugin
         {
             if (!_actApp.CurrentViewName.ToUpper().Equals(UiLabels.ContactDetailView))
                 return;
-            if (_toolbarButtonClicked)
+            if (_toolbarButtonAdded)
             {
                 // A later logon hooks this handler again; the button is there, so let go of it.
                 _actApp.ViewLoaded -= new ViewEventHandler(OnViewLoaded);
@@ -242,7 +242,7 @@ namespace PrimaryContactTool.ActPlugin
                 configItem = new ConfigItem();
 
             _AddToolbarButton(new EventHandler(SetPrimaryContact_Click), configItem.ToolbarCaption, "", UiLabels.CommandPrefix + UiLabels.ToolbarCommandSuffix, UiLabels.ToolbarName, UiLabels.ToolbarIcon);
-            _toolbarButtonClicked = true;
+            _toolbarButtonAdded = true;
             _actApp.ViewLoaded -= new ViewEventHandler(OnViewLoaded);
             _actApp.RefreshLoadedViews();
         }
@@ -251,26 +251,26 @@ namespace PrimaryContactTool.ActPlugin
         {
             if (_PrimaryFD == null)
             {
-                MessageBox.Show(UiLabels.RemoveCustomFieldDNE, UiLabels.PrimaryContactTool, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(UiLabels.PrimaryFieldMissing, UiLabels.PrimaryContactTool, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
             try
             {
                 Contact contact = _actApp.ApplicationState.CurrentContact;
 
-                //Default uncheck
-                bool isCheck = false;
+                //Sub-records stay by default
+                bool moveSubRecords = false;
 
-                //Check if to uncheck
+                //Ask whether to move them too
                 if (MessageBox.Show(UiLabels.SetPrimaryQuestion2, UiLabels.PrimaryQuery,
                     MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                 {
-                    isCheck = true;
+                    moveSubRecords = true;
                 }
 
                 // DoJob always sets the flag to true. The answer only controls whether sub-records
                 // are moved to this contact.
-                DoJob(contact, isCheck);
+                DoJob(contact, moveSubRecords);
 
                 MessageBox.Show(UiLabels.PrimarySetMessage + contact.ToString() + UiLabels.PrimarySetCompany + contact.Company + UiLabels.PrimarySetEnd,
                     UiLabels.PrimaryContactTool, MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -287,7 +287,7 @@ namespace PrimaryContactTool.ActPlugin
             {
                 if (_PrimaryFD == null)
                 {
-                    MessageBox.Show(UiLabels.RemoveCustomFieldDNE, UiLabels.PrimaryContactTool, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show(UiLabels.PrimaryFieldMissing, UiLabels.PrimaryContactTool, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
                 else
@@ -306,20 +306,20 @@ namespace PrimaryContactTool.ActPlugin
                     if (MessageBox.Show(contactList.Count + UiLabels.SetPrimaryQuestion, UiLabels.PrimaryContactTool, MessageBoxButtons.YesNo,
                         MessageBoxIcon.Question) == DialogResult.Yes)
                     {
-                        //Default uncheck
-                        bool isCheck = false;
+                        //Sub-records stay by default
+                        bool moveSubRecords = false;
 
-                        //Check if to uncheck
+                        //Ask whether to move them too
                         if (MessageBox.Show(UiLabels.SetPrimaryQuestion1, UiLabels.PrimaryQuery,
                         MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                         {
-                            isCheck = true;
+                            moveSubRecords = true;
                         }
 
                         //Check each contact and do the job
                         foreach (Contact item in contactList)
                         {
-                            DoJob(item, isCheck);
+                            DoJob(item, moveSubRecords);
                         }
                         //Work done, display message
                         MessageBox.Show(UiLabels.SetPrimaryComplete, UiLabels.PrimaryContactTool, MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -334,13 +334,12 @@ namespace PrimaryContactTool.ActPlugin
 
         /// <summary>
         /// Marks the given contact as the company's primary, then updates every contact of that
-        /// company. Sub-records are pointed at the company, and also at this contact when the flag
-        /// is true. Other contacts get their flag cleared and, if configured, this contact's record
-        /// manager. The linked fields are then copied contact to company, and back out to every
-        /// contact. Despite its name, the flag means "move sub-records to this contact", not
-        /// "uncheck".
+        /// company. Sub-records are pointed at the company, and also at this contact when
+        /// moveSubRecords is true. Other contacts get their flag cleared and, if configured, this
+        /// contact's record manager. The linked fields are then copied contact to company, and back
+        /// out to every contact.
         /// </summary>
-        private void DoJob(Contact contact, bool Uncheck)
+        private void DoJob(Contact contact, bool moveSubRecords)
         {
             Act.Framework.Companies.Company currCompany = null;
             CustomEntityDescriptor[] customEntityDescriptors;
@@ -381,7 +380,7 @@ namespace PrimaryContactTool.ActPlugin
 
             // This loop also visits the primary contact itself. Its sub-records are reassigned
             // like everyone else's, but the flag and record-manager block below is skipped for it.
-            foreach (Contact a in currCompany.GetContacts(new Act.Shared.Collections.SortCriteria[0]))
+            foreach (Contact companyContact in currCompany.GetContacts(new Act.Shared.Collections.SortCriteria[0]))
             {
                 if (customEntityDescriptors != null)
                 {
@@ -394,11 +393,11 @@ namespace PrimaryContactTool.ActPlugin
                         {
                             CustomEntityList<CustomSubEntity> customEntityList =
                                 _actApp.ActFramework.CustomEntities.GetSubEntityManager<CustomSubEntity>(customEntityDescriptor).
-                                GetCustomSubEntities(a, new Act.Shared.Collections.SortCriteria[0]);
+                                GetCustomSubEntities(companyContact, new Act.Shared.Collections.SortCriteria[0]);
 
                             if (customEntityList != null)
                             {
-                                foreach (CustomSubEntity b in customEntityList)
+                                foreach (CustomSubEntity subEntity in customEntityList)
                                 {
                                     // Failures on a single sub-record are swallowed so one bad
                                     // record does not stop the rest of the company from being
@@ -409,13 +408,13 @@ namespace PrimaryContactTool.ActPlugin
                                         // association with a single entry. Any other contacts or
                                         // companies previously linked to the sub-record are
                                         // dropped.
-                                        if (Uncheck)
+                                        if (moveSubRecords)
                                         {
-                                            b.SetContacts(_actApp.ActFramework.Contacts.GetContactAsContactList(contact));
-                                            b.Update();
+                                            subEntity.SetContacts(_actApp.ActFramework.Contacts.GetContactAsContactList(contact));
+                                            subEntity.Update();
                                         }
-                                        b.SetCompanies(_actApp.ActFramework.Companies.GetCompanyAsCompanyList(currCompany));
-                                        b.Update();
+                                        subEntity.SetCompanies(_actApp.ActFramework.Companies.GetCompanyAsCompanyList(currCompany));
+                                        subEntity.Update();
                                     }
                                     catch { }
                                 }
@@ -424,10 +423,10 @@ namespace PrimaryContactTool.ActPlugin
                     }
                 }
 
-                if (contact.ID != a.ID) //Clear the primary flag if it's not the primary contact
+                if (contact.ID != companyContact.ID) //Clear the primary flag if it's not the primary contact
                 {
-                    _PrimaryFD.SetValue(a, false);
-                    a.Update();
+                    _PrimaryFD.SetValue(companyContact, false);
+                    companyContact.Update();
                     if (configItem.CopyRecordManager == true)
                     {
                         // The user list is reread for each non-primary contact. If the primary's
@@ -447,8 +446,8 @@ namespace PrimaryContactTool.ActPlugin
                             catch { }
                             try
                             {
-                                a.SetRecordManager(primaryRecordManager);  //Sets the primary record manager on the linked contact
-                                a.Update();
+                                companyContact.SetRecordManager(primaryRecordManager);  //Sets the primary record manager on the linked contact
+                                companyContact.Update();
                             }
                             catch { }
                         }
@@ -663,7 +662,7 @@ namespace PrimaryContactTool.ActPlugin
         {
             if (_PrimaryFD == null)
             {
-                MessageBox.Show(UiLabels.RemoveCustomFieldDNE, UiLabels.PrimaryContactTool, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(UiLabels.PrimaryFieldMissing, UiLabels.PrimaryContactTool, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
             ContactList contactList = _actApp.ActFramework.Contacts.GetContacts(new Act.Shared.Collections.SortCriteria[0],
@@ -720,7 +719,7 @@ namespace PrimaryContactTool.ActPlugin
         {
             if (_PrimaryFD == null)
             {
-                MessageBox.Show(UiLabels.RemoveCustomFieldDNE, UiLabels.PrimaryContactTool, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(UiLabels.PrimaryFieldMissing, UiLabels.PrimaryContactTool, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
             UpdateCompanyForm subForm = new UpdateCompanyForm();

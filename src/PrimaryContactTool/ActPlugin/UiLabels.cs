@@ -33,8 +33,8 @@ namespace PrimaryContactTool.ActPlugin
 
         public const string CreateToolbarButtonEx = "The commands of ";
         public const string CreateToolbarButtonEx2 = " could not be added: ";
-        public const string RemoveCustomFieldDNE = "The contact field '" + Common.PrimaryField + "' is missing.";
-        public const string PrimaryFieldMissingWarning = RemoveCustomFieldDNE + " Ask an administrator to log on and create it.";
+        public const string PrimaryFieldMissing = "The contact field '" + Common.PrimaryField + "' is missing.";
+        public const string PrimaryFieldMissingWarning = PrimaryFieldMissing + " Ask an administrator to log on and create it.";
         public const string CreatePrimaryFieldQuestion = "The contact field '" + Common.PrimaryField + "' is missing. Create it now?";
         public const string AddedFieldToDB = "The field was added to the database.";
         public const string CreateField = "Creating the field";
