@@ -121,7 +121,7 @@ namespace PrimaryContactTool.ActPlugin
                     _RemoveToolbarButton(toolbarButtonName);
                 }
 
-                commandbarControl = (CommandBarControl)_actApp.Explorer.CommandBarCollection[UiLabels.CommandBarName]
+                commandbarControl = _actApp.Explorer.CommandBarCollection[UiLabels.CommandBarName]
                     .ControlCollection[_NameWithoutSeparator(toolbarButtonName)];
 
                 commandbarButton = new CommandBarButton(caption, caption, null, toolbarButtonName, null, null);
@@ -133,7 +133,7 @@ namespace PrimaryContactTool.ActPlugin
 
                 commandbarButton.HasSeparator = hasSeparator; //"true" if separator, "false" if not
 
-                _actApp.RegisterCommand(toolbarButtonName, new CommandHandler(clickHandler.Invoke), RegisterType.View);
+                _actApp.RegisterCommand(toolbarButtonName, clickHandler, RegisterType.View);
 
                 // A position of 0 appends the item. Any other value inserts it at that index.
                 if (position == 0)
@@ -188,7 +188,7 @@ namespace PrimaryContactTool.ActPlugin
         #region Private Methods
         private bool _IsToolbarButtonCreated(string toolbarButtonName)
         {
-            return (CommandBarControl)_actApp.Explorer.CommandBarCollection[UiLabels.CommandBarName]
+            return _actApp.Explorer.CommandBarCollection[UiLabels.CommandBarName]
                 .ControlCollection[toolbarButtonName] != null;
         }
 
@@ -207,11 +207,10 @@ namespace PrimaryContactTool.ActPlugin
         /// </summary>
         private void _RemoveToolbarButton(string toolbarButtonName)
         {
-            CommandBarControl commandbarControl;
             _actApp.RevokeCommand(toolbarButtonName);
-            commandbarControl = (CommandBarControl)_actApp.Explorer.CommandBarCollection[UiLabels.CommandBarName]
+            CommandBarControl commandbarControl = _actApp.Explorer.CommandBarCollection[UiLabels.CommandBarName]
                 .ControlCollection[toolbarButtonName];
-            ((CommandBarControl)_actApp.Explorer.CommandBarCollection[UiLabels.CommandBarName].ControlCollection[_NameWithoutSeparator(toolbarButtonName)]).RemoveSubItem(commandbarControl);
+            _actApp.Explorer.CommandBarCollection[UiLabels.CommandBarName].ControlCollection[_NameWithoutSeparator(toolbarButtonName)].RemoveSubItem(commandbarControl);
         }
         #endregion
         public void OnUnLoad()
@@ -234,10 +233,9 @@ namespace PrimaryContactTool.ActPlugin
                 return;
             }
 
-            ConfigItem configItem;
             // A missing or unreadable config loads as null and falls back to the defaults for the
             // caption.
-            configItem = (ConfigItem)new ConfigManager(_actApp.ActFramework.SupplementalFileManager.Workgroup.GetTypePath(Act.Framework.SupplementalFiles.SupplementalType.Plugin, true)).LoadConfig();
+            ConfigItem configItem = new ConfigManager(_actApp.ActFramework.SupplementalFileManager.Workgroup.GetTypePath(Act.Framework.SupplementalFiles.SupplementalType.Plugin, true)).LoadConfig();
             if (configItem == null)
                 configItem = new ConfigItem();
 
@@ -373,8 +371,7 @@ namespace PrimaryContactTool.ActPlugin
             _PrimaryFD.SetValue(contact, true);
             contact.Update();
 
-            ConfigItem configItem;
-            configItem = (ConfigItem)new ConfigManager(_actApp.ActFramework.SupplementalFileManager.Workgroup.GetTypePath(Act.Framework.SupplementalFiles.SupplementalType.Plugin, true)).LoadConfig();
+            ConfigItem configItem = new ConfigManager(_actApp.ActFramework.SupplementalFileManager.Workgroup.GetTypePath(Act.Framework.SupplementalFiles.SupplementalType.Plugin, true)).LoadConfig();
             if (configItem == null)
                 configItem = new ConfigItem();
 
@@ -455,12 +452,11 @@ namespace PrimaryContactTool.ActPlugin
                 }
             }
 
-            object compToContactFieldsMap = _actApp.ActFramework.Contacts.GetLinkedCompanyContactFieldsMap();
             List<LinkedFieldObject> fieldMapList = new List<LinkedFieldObject>();
             // The SDK returns the map as object, so the cast assumes it is a CompanyContactMapItem
             // array. A different runtime type throws InvalidCastException before any field
             // copying.
-            CompanyContactMapItem[] companyContactMapItems = (CompanyContactMapItem[])compToContactFieldsMap;
+            CompanyContactMapItem[] companyContactMapItems = (CompanyContactMapItem[])_actApp.ActFramework.Contacts.GetLinkedCompanyContactFieldsMap();
             foreach (CompanyContactMapItem Item in companyContactMapItems)
             {
                 LinkedFieldObject temp = new LinkedFieldObject();
@@ -638,7 +634,7 @@ namespace PrimaryContactTool.ActPlugin
             CriteriaColumn criteriaColumn = (CriteriaColumn)_actApp.ActFramework.Lookups.GetCriteriaColumn(_actApp.ActFramework.Companies.GetCompanyFieldDescriptor(UiLabels.CompanyListName, true));
             // A single criterion, so the logical operator is None and both parenthesis counts are
             // zero.
-            criteria.Add(new Criteria(Act.Framework.Lookups.LogicalOperator.None, (byte)0, (byte)0, criteriaColumn, Act.Framework.Lookups.OperatorEnum.Equal, newname));
+            criteria.Add(new Criteria(Act.Framework.Lookups.LogicalOperator.None, 0, 0, criteriaColumn, Act.Framework.Lookups.OperatorEnum.Equal, newname));
             var result = _actApp.ActFramework.Lookups.LookupCompaniesReplace(criteria.ToArray()).GetCompanies(new Act.Shared.Collections.SortCriteria[0]);
             if (result != null && result.Count > 0)
             {
@@ -735,8 +731,7 @@ namespace PrimaryContactTool.ActPlugin
         {
             try
             {
-                FieldDescriptor pNewFieldDescriptor = null;
-                pNewFieldDescriptor = new FieldDescriptor(pDisplayName, RecordType.Contact, pFieldsDataType);
+                FieldDescriptor pNewFieldDescriptor = new FieldDescriptor(pDisplayName, RecordType.Contact, pFieldsDataType);
 
                 if (pLength > 0)
                 {

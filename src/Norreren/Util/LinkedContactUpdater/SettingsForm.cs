@@ -146,12 +146,10 @@ namespace Norreren.Util.LinkedContactUpdater
 
         private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            var _aboutform = new AboutForm();
-
             // Disposing after ShowDialog releases the modal form once it is closed.
-            using (_aboutform)
+            using (var aboutForm = new AboutForm())
             {
-                _aboutform.ShowDialog();
+                aboutForm.ShowDialog();
             }
 
         }
